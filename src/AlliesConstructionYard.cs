@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AlliesConstructionYard : Building
+{
+    [Header("Allies Construction Yard")]
+    public GameObject piecesParent;
+}

@@ -1,0 +1,8 @@
+public enum BuildingType
+{
+    Production,
+    Infantry,
+    Vehicle,
+    Air,
+    Naval
+}

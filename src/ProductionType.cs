@@ -1,0 +1,5 @@
+public enum ProductionType
+{
+    Building,
+    Unit
+}
