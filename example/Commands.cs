@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
@@ -13,7 +14,8 @@ public static class Commands
 {
     public static void Run(string line)
     {
-        string[] words = line.Split('#')[0].Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        // `#` begins a comment, except `#ID` after mouse.
+        string[] words = Regex.Replace(line, @"#(?!\d).*", "").Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return;
         string argument = words.Length > 1 ? words[1].Trim() : "";
         switch (words[0])

@@ -582,7 +582,7 @@ namespace UnityEngine
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
             {
                 list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType)));
+                    .Where(f => !f.IsInitOnly && !f.Attributes.HasFlag(FieldAttributes.NotSerialized) && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType)));
             }
             return fieldCache[type] = list.ToArray();
         }
@@ -590,7 +590,7 @@ namespace UnityEngine
         static bool Serializable(Type t) =>
             t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || (t.IsArray && Serializable(t.GetElementType())) ||
             (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0])) ||
-            (t.IsClass && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t));
+            (t.IsClass && t.Attributes.HasFlag(TypeAttributes.Serializable) && !typeof(Delegate).IsAssignableFrom(t));
 
         static void CopyFields(object source, object target, Dictionary<Object, Object> map)
         {

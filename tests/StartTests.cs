@@ -10,8 +10,7 @@ public class StartTests
     [Fact]
     public void HostStartsAndSpawnsTheOwnedMcv()
     {
-        Scene.Build();
-        Commands.Run("wait 120");
+        Play.Start();
 
         Assert.True(NetworkManager.Singleton.IsHost);
         Assert.Equal(SystemInfo.deviceUniqueIdentifier, (string)Player.instance.playerHwid.Value);
