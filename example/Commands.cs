@@ -83,6 +83,8 @@ public static class Commands
             if (bar && bar.activeInHierarchy) text += $" bar {bar.GetComponentInChildren<Image>().fillAmount:0.00} {bar.GetComponentInChildren<Image>().color}";
             Console.WriteLine(text);
         }
+        GameObject ghost = PlayerBuildingController.instance ? PlayerBuildingController.instance.buildingGhost : null;
+        if (ghost) Console.WriteLine($"ghost: {ghost.name} screen {(Vector2)Screen(ghost.transform.position)} position {ghost.transform.position} turned {ghost.transform.eulerAngles.y:0} can place {Yes(PlayerBuildingController.instance.canPlace)}");
         foreach (GameObject g in UI())
         {
             RectTransform rect = (RectTransform)g.transform;

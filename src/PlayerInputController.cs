@@ -117,7 +117,8 @@ public class PlayerInputController : NetworkBehaviour {
                     }
 
                     if (Input.GetKeyDown(KeyCode.Mouse0) && !selectionDragging) {
-                        foreach (Unit unit in selectionController.selectedUnits) {
+                        // A copy, since DeselectUnit removes from the list
+                        foreach (Unit unit in selectionController.selectedUnits.ToArray()) {
                             unit.DeselectUnit(selectionController);
                         }
 
