@@ -84,6 +84,7 @@ public class Building : NetworkBehaviour
         if (IsHost && health.Value <= 0 && buildingDeathTick == null)
         {
             buildingIsDead.Value = true;
+            UnitDeathServerRpc();
 
             buildingDeathTick = StartCoroutine(BuildingDeath());
         }

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Base building: MCV deploy, building selection, structure production, infantry, ability, death.
@@ -82,5 +83,130 @@ public class BaseTests
         Assert.False(yard.healthUIObject.activeSelf);
         Assert.Contains("ui: Allies Infantry ", look);
         Assert.DoesNotContain("ui: Allies Production ", look);
+    }
+
+    [Fact]
+    public void YardBuildsTheBarracksFromItsTab()
+    {
+        Play.Start();
+        AlliesConstructionYard yard = Stand<AlliesConstructionYard>("Allies Construction Yard", new Vector3(0, 0, 20));
+        Click($"#{yard.NetworkObjectId}");
+        Assert.Contains("ui: Allies Barracks Tooltip", Play.Run("mouse Allies Barracks\nwait 1\nlook"));
+        Image timer = Object.FindObjectsOfType<Image>().Single(i => i.name == "Allies Barracks Timer");
+
+        Assert.Contains("sound: Building", Click("Allies Barracks Timer"));
+        Play.Run("wait 60");
+        Assert.Equal("Allies Barracks Build", (string)yard.producingPrefab.Value);
+        Assert.InRange(timer.fillAmount, 0.9f, 0.95f);
+        Assert.Contains("sound: On Hold", Click("Allies Barracks Timer", "Mouse1"));
+        float left = yard.timeLeftToBuild.Value;
+        Play.Run("wait 30");
+        Assert.Equal(left, yard.timeLeftToBuild.Value);
+        Assert.Contains("sound: Building", Click("Allies Barracks Timer"));
+        Assert.False(yard.onHold.Value);
+        Click("Allies Barracks Timer", "Mouse1");
+        Assert.Contains("sound: Canceled", Click("Allies Barracks Timer", "Mouse1"));
+        Assert.False(yard.currentlyBuilding.Value);
+        Assert.Equal(0, timer.fillAmount);
+
+        // A full build: the timer flashes and the announcer says so
+        string said = Play.Run("mouse Allies Barracks Timer\ndown Mouse0\nup Mouse0\nwait 1010");
+        Assert.True(yard.isReady.Value);
+        Assert.Contains("sound: Construction Complete", said);
+        Assert.Equal(Pointers.timerFlash, timer.color);
+
+        Click("Allies Barracks Timer");
+        Assert.Equal("Allies Barracks Build(Clone)", PlayerBuildingController.instance.buildingGhost.name);
+        Play.Run("mouse 700 500\nwait 2\ndown Mouse0\nup Mouse0\nwait 70");
+        AlliesBarracks barracks = Object.FindObjectOfType<AlliesBarracks>();
+        Assert.True(barracks.NetworkObject.IsSpawned);
+        Assert.Equal(BuildingType.Infantry, barracks.buildingType);
+        Assert.Equal(Hwid, (string)barracks.assignedHwid.Value);
+        Assert.False(yard.isReady.Value);
+        Assert.Equal(0, timer.fillAmount);
+
+        // A right click on a ready build cancels it (the 10 s cut short)
+        Click("Allies Barracks Timer");
+        yard.timeLeftToBuild.Value = 0.05f;
+        Play.Run("wait 10");
+        Assert.True(yard.isReady.Value);
+        Assert.Contains("sound: Canceled", Click("Allies Barracks Timer", "Mouse1"));
+        Assert.False(yard.isReady.Value);
+        Assert.Equal(0, timer.fillAmount);
+    }
+
+    [Fact]
+    public void BarracksTrainsQueuedPeacekeepersOneAfterAnother()
+    {
+        Play.Start();
+        AlliesBarracks barracks = Stand<AlliesBarracks>("Allies Barracks", new Vector3(-15, 0, 15));
+        Click($"#{barracks.NetworkObjectId}");
+        string said = Play.Run("mouse Allies Peacekeeper\ndown Mouse0\nup Mouse0\ndown Mouse0\nup Mouse0\ndown Mouse0\nup Mouse0\ndown Mouse1\nup Mouse1");
+        Assert.Equal(3, said.Split("sound: Training").Length - 1);
+        Assert.Contains("sound: Canceled", said);
+        Assert.Equal(2, barracks.productionQueuePrefab.Count);
+
+        Play.Run("wait 300");
+        Assert.Empty(Object.FindObjectsOfType<AlliesPeacekeeper>());
+        Assert.InRange(Object.FindObjectsOfType<Image>().Single(i => i.name == "Allies Peacekeeper Timer").fillAmount, 0.3f, 0.45f);
+        said = Play.Run("wait 220");
+        Assert.Single(Object.FindObjectsOfType<AlliesPeacekeeper>());
+        Assert.Contains("sound: Reporting", said);
+        Play.Run("wait 500");
+
+        AlliesPeacekeeper[] trained = Object.FindObjectsOfType<AlliesPeacekeeper>();
+        Assert.Equal(2, trained.Length);
+        foreach (AlliesPeacekeeper unit in trained)
+        {
+            Assert.True(unit.transform.position == new Vector3(-15, 0, 9));
+            Assert.Equal(Hwid, (string)unit.assignedHwid.Value);
+            Assert.Contains(unit, PlayerSelectionController.instance.avaliableUnits);
+        }
+        Assert.Empty(barracks.productionQueuePrefab);
+        Assert.False(barracks.currentlyBuilding.Value);
+    }
+
+    [Fact]
+    public void FUsesTheSelectedBuildingsAbilityUnlessDead()
+    {
+        Play.Start();
+        AlliesConstructionYard yard = Stand<AlliesConstructionYard>("Allies Construction Yard", new Vector3(-15, 0, 20));
+        AlliesBarracks barracks = Stand<AlliesBarracks>("Allies Barracks", new Vector3(15, 0, 15));
+        Click($"#{yard.NetworkObjectId}");
+        Play.Run("down F\nup F");
+        Assert.True(yard.usedAbility);
+
+        Click($"#{barracks.NetworkObjectId}");
+        barracks.health.Value = 0;
+        Play.Run("down F\nup F");
+        Assert.False(barracks.usedAbility);
+    }
+
+    [Fact]
+    public void ABuildingAtZeroHealthDiesAndIsDespawned()
+    {
+        Play.Start();
+        AlliesBarracks barracks = Stand<AlliesBarracks>("Allies Barracks", new Vector3(-15, 0, 15));
+        Click($"#{barracks.NetworkObjectId}");
+        Click("Allies Peacekeeper");
+        Click($"#{barracks.NetworkObjectId}");
+        Play.Run("mouse 100 900\nwait 1");
+        Assert.Same(barracks, Selected);
+        Assert.True(barracks.healthUIObject.activeSelf);
+        Assert.True(barracks.currentlyBuilding.Value);
+
+        barracks.health.Value = 0;
+        Play.Run("wait 1");
+        Assert.True(barracks.buildingIsDead.Value);
+        Assert.False(barracks.currentlyBuilding.Value);
+        Assert.Empty(barracks.productionQueuePrefab);
+        Assert.Null(Selected);
+        Assert.False(barracks.healthUIObject.activeSelf);
+
+        Play.Run("wait 590");
+        Assert.True(barracks.NetworkObject.IsSpawned);
+        Play.Run("wait 12");
+        Assert.True(barracks == null);
+        Assert.Empty(Object.FindObjectsOfType<AlliesPeacekeeper>());
     }
 }
