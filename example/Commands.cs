@@ -83,11 +83,17 @@ public static class Commands
             if (bar && bar.activeInHierarchy) text += $" bar {bar.GetComponentInChildren<Image>().fillAmount:0.00} {bar.GetComponentInChildren<Image>().color}";
             Console.WriteLine(text);
         }
+        // Formation ghosts and spawned effects
+        foreach (Renderer r in UnityEngine.Object.FindObjectsOfType<Renderer>().Where(r => r.name.Contains("Ghost")))
+            Console.WriteLine($"ghost: {r.name} position {r.transform.position} color {r.material.GetColor("_Color")}");
+        foreach (var e in UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Where(p => !p.transform.parent).GroupBy(p => p.name))
+            Console.WriteLine($"effect: {e.Key} x{e.Count()} last at {e.Last().transform.position}");
         foreach (GameObject g in UI())
         {
             RectTransform rect = (RectTransform)g.transform;
             Graphic graphic = g.GetComponent<Graphic>();
             string content = graphic is TextMeshProUGUI label ? $"text '{label.text}'" : $"fill {((Image)graphic).fillAmount:0.00}";
+            if (graphic is Image image && image.sprite) content += $" sprite '{image.sprite.name}'";
             Console.WriteLine($"ui: {g.name} at {rect.anchoredPosition} size {rect.sizeDelta} {content} color {graphic.color}");
         }
     }

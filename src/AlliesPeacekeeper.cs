@@ -70,7 +70,7 @@ public class AlliesPeacekeeper : Unit {
 
                             Vector3 targetPosition = hitUnit.transform.position;
                             Vector3 secondRayStart = targetPosition + (targetPosition - start).normalized * 0.1f;
-                            Vector3 secondRayDirection = start - secondRayStart;
+                            Vector3 secondRayDirection = secondRayStart - start;
                             RaycastHit[] secondHits;
                             secondHits = Physics.RaycastAll(secondRayStart, secondRayDirection, attackRadius + 10f);
                             foreach (var secondHit in secondHits) {

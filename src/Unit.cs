@@ -390,6 +390,13 @@ public class Unit : NetworkBehaviour
             attackingUnit = unit;
             isAttacking = true;
         }
+
+        // Start the attack; a dead target ends it at once, leaving no handle behind
+        if (unitCanAttack && attackTick == null)
+        {
+            attackTick = StartCoroutine(AttackTick());
+            if (!isAttacking) attackTick = null;
+        }
     }
 
     [ServerRpc(RequireOwnership = false)]
