@@ -89,7 +89,8 @@ namespace UnityEngine
             if (clip != null && isActiveAndEnabled) Console.WriteLine("sound: " + clip.name);
         }
 
-        internal override void Awake()
+        // Plays on awake, and when enabled later, as the engine does.
+        internal override void OnEnable()
         {
             if (playOnAwake && enabled) Play();
         }

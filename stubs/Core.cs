@@ -63,7 +63,6 @@ namespace UnityEngine
         bool active = true;
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -97,12 +96,11 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             Component c = Attach((Component)Activator.CreateInstance(type, true));
-            if (IsScene) c.Awake();
+            if (IsScene) c.OnEnable();
             return c;
         }
 
         public T GetComponent<T>() => (T)(object)components.FirstOrDefault(c => c is T);
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInParent<T>()
         {
@@ -128,7 +126,7 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
-        internal virtual void Awake() { }
+        internal virtual void OnEnable() { }
 
         public T GetComponent<T>() => go.GetComponent<T>();
         public T[] GetComponents<T>() => go.GetComponents<T>();
@@ -141,7 +139,17 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         [SerializeField] bool m_Enabled = true;
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public bool enabled
+        {
+            get => m_Enabled;
+            set
+            {
+                bool enabling = value && !m_Enabled;
+                m_Enabled = value;
+                if (enabling && gameObject.IsScene) OnEnable();
+            }
+        }
+
         public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
@@ -168,7 +176,6 @@ namespace UnityEngine
             if (routine != null) routine.stopped = true;
         }
 
-        public void StopAllCoroutines() => EngineHost.coroutines.ForEach(c => { if (c.owner == this) c.stopped = true; });
     }
 
     public class Transform : Component
@@ -182,8 +189,6 @@ namespace UnityEngine
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value.normalized; }
         public Transform parent { get => parentTransform; set => SetParent(value); }
         public Transform root => parentTransform is null ? this : parentTransform.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         // A screen-space canvas lies on the screen whatever its parent.
         Transform Space => this is RectTransform && go.GetComponent<Canvas>() is Canvas c && c.renderMode == RenderMode.ScreenSpaceOverlay ? null : parentTransform;
@@ -200,10 +205,9 @@ namespace UnityEngine
             set => m_LocalRotation = Space is null ? value.normalized : Quaternion.Inverse(Space.rotation) * value.normalized;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
         public void SetParent(Transform newParent, bool worldPositionStays)
@@ -296,7 +300,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("warning: " + message);
         public static void LogError(object message) => Console.WriteLine("error: " + message);
     }
 
@@ -306,7 +309,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; } = 1f / 60;
         public static float unscaledDeltaTime => deltaTime;
         public static float time => (float)now;
-        public static int frameCount { get; internal set; }
         static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
     }
@@ -351,7 +353,6 @@ namespace UnityEngine
         }
 
         public static Object Load(string path) => assets.TryGetValue(path, out Object o) ? o : null;
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
         internal static void Clear() => assets.Clear();
     }
 
@@ -419,7 +420,6 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.now += Time.deltaTime;
-            Time.frameCount++;
             Input.NextFrame();
             List<MonoBehaviour> live = behaviours.OfType<MonoBehaviour>().Where(Runs).ToList();
             foreach (MonoBehaviour b in live.Where(b => !b.started))
@@ -528,7 +528,6 @@ namespace UnityEngine
             Input.Reset();
             Application.Reset();
             Time.now = 0;
-            Time.frameCount = 0;
         }
     }
 
@@ -550,7 +549,7 @@ namespace UnityEngine
             foreach (var pair in map.Where(p => p.Key is Component).ToList()) CopyFields(pair.Key, pair.Value, map);
             foreach (Component c in copy.transform.Tree().SelectMany(t => t.gameObject.components).ToList())
             {
-                if (c.gameObject.activeInHierarchy) c.Awake();
+                if (c.gameObject.activeInHierarchy) c.OnEnable();
             }
             return map[original];
         }

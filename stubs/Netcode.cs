@@ -80,7 +80,7 @@ namespace Unity.Netcode
         public bool IsConnectedClient => IsListening;
         public ulong LocalClientId => 0;
 
-        internal override void Awake()
+        internal override void OnEnable()
         {
             Singleton = this;
             DontDestroyOnLoad(gameObject);

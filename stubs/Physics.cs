@@ -84,10 +84,9 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~(1 << 2), AllLayers = ~0;
+        public const int DefaultRaycastLayers = ~(1 << 2);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = Hits(ray, maxDistance, layerMask).FirstOrDefault();
@@ -100,7 +99,6 @@ namespace UnityEngine
             .Select(c => (c, t: c.Enter(ray))).Where(h => h.t <= maxDistance).OrderBy(h => h.t)
             .Select(h => new RaycastHit { collider = h.c, distance = h.t, point = ray.GetPoint(h.t) });
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers);
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
             Collider.Live(layerMask).Where(c => c.Overlaps(position, radius)).ToArray();
     }

@@ -14,7 +14,7 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace }
 
     // A screen-space canvas keeps its UI on the screen; UI on a world-space canvas (a health bar)
     // sits in the world and doesn't catch the pointer.
@@ -36,15 +36,12 @@ namespace UnityEngine.Events
     }
 
     // Persistent calls are kept as the editor keeps them (target and method), so a copied prefab
-    // calls the copied target; runtime listeners are not copied.
+    // calls the copied target.
     [Serializable]
     public class UnityEvent
     {
         [SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-        readonly List<UnityAction> listeners = new List<UnityAction>();
 
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void AddPersistentListener(UnityAction call) => m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, methodName = call.Method.Name });
 
         public void Invoke()
@@ -53,7 +50,6 @@ namespace UnityEngine.Events
             {
                 call.target.GetType().GetMethod(call.methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(call.target, null);
             }
-            foreach (UnityAction action in listeners.ToList()) action();
         }
     }
 }
@@ -118,7 +114,7 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
         UI.Button pressed;
 
-        internal override void Awake() => current = this;
+        internal override void OnEnable() => current = this;
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
