@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Unity.Netcode;
 using UnityEngine;
@@ -9,18 +8,6 @@ using Xunit;
 // Carry-over HUD, escape menu, announcer, the Rpcs calls and the unit outline.
 public class HudTests
 {
-    // What a direct call prints.
-    static string Out(Action call)
-    {
-        TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try { call(); } finally { Console.SetOut(console); }
-        return output.ToString();
-    }
-
-    static NetworkObject Last() => NetworkManager.Singleton.SpawnManager.SpawnedObjects.Values.OrderBy(n => n.NetworkObjectId).Last();
-
     static Material Mat(GameObject obj, string name) => obj.GetComponentInChildren<Renderer>().materials.First(m => m.name == name);
 
     const string Exit = "down Escape\nup Escape\nmouse Exit to Lobby\ndown Mouse0\nup Mouse0\nwait 1\nlook";
@@ -79,15 +66,15 @@ public class HudTests
     {
         Play.Start();
         Rpcs.SpawnBuilding("Allies Construction Yard", Player.instance.playerHwid.Value.ToString(), new Vector3(0, 0, 20), Quaternion.identity, 100, true);
-        string heard = Play.Run($"wait 5\nmouse #{Last().NetworkObjectId}\ndown Mouse0\nup Mouse0\nmouse Allies Barracks Timer\ndown Mouse0\nup Mouse0\ndown Mouse1\nup Mouse1\ndown Mouse1\nup Mouse1\nwait 61");
+        string heard = Play.Run($"wait 5\nmouse #{Play.Last().NetworkObjectId}\ndown Mouse0\nup Mouse0\nmouse Allies Barracks Timer\ndown Mouse0\nup Mouse0\ndown Mouse1\nup Mouse1\ndown Mouse1\nup Mouse1\nwait 61");
         Assert.Equal(new[] { "sound: Building", "sound: On Hold", "sound: Canceled" }, heard.Split('\n', StringSplitOptions.RemoveEmptyEntries));
 
         PlayerSoundController sounds = PlayerSoundController.instance;
-        Assert.Equal("sound: Training", Out(() => sounds.PlaySound(4, false)).Trim());
-        Assert.Equal("", Out(() => sounds.PlaySound(1, false)));
-        Assert.Equal("sound: Construction Complete", Out(() => sounds.PlaySound(1, true)).Trim());
+        Assert.Equal("sound: Training", Play.Output(() => sounds.PlaySound(4, false)).Trim());
+        Assert.Equal("", Play.Output(() => sounds.PlaySound(1, false)));
+        Assert.Equal("sound: Construction Complete", Play.Output(() => sounds.PlaySound(1, true)).Trim());
         Play.Run("wait 61");
-        Assert.Equal("sound: Construction Complete", Out(() => sounds.PlaySound(1, false)).Trim());
+        Assert.Equal("sound: Construction Complete", Play.Output(() => sounds.PlaySound(1, false)).Trim());
     }
 
     [Fact]
@@ -96,13 +83,13 @@ public class HudTests
         Play.Start();
         string hwid = Player.instance.playerHwid.Value.ToString();
         Color color = Player.instance.playerColor.Value;
-        Assert.Contains("hello server", Out(() => Rpcs.SendLog("hello server")));
+        Assert.Contains("hello server", Play.Output(() => Rpcs.SendLog("hello server")));
 
         // Units: owned and coloured, or the enemy's
-        Assert.Contains("sound: Reporting", Out(() => Rpcs.SpawnUnit("Allies Peacekeeper", hwid, new Vector3(5, 0, 5), Quaternion.identity, 80, 0)));
-        Unit own = Last().GetComponent<Unit>();
+        Assert.Contains("sound: Reporting", Play.Output(() => Rpcs.SpawnUnit("Allies Peacekeeper", hwid, new Vector3(5, 0, 5), Quaternion.identity, 80, 0)));
+        Unit own = Play.Last().GetComponent<Unit>();
         Rpcs.SpawnUnit("Allies Peacekeeper", "enemy-hwid", new Vector3(-40, 0, 5), Quaternion.identity, 100, 0);
-        Unit enemy = Last().GetComponent<Unit>();
+        Unit enemy = Play.Last().GetComponent<Unit>();
         Play.Run("wait 5");
         Assert.Equal((new Vector3(5, 0, 5), 80f, hwid), (own.transform.position, own.health.Value, own.assignedHwid.Value.ToString()));
         Assert.True(own.miniMapObject.activeSelf && own.GetComponent<Animator>().enabled);
@@ -116,7 +103,7 @@ public class HudTests
 
         // A building, its animator left off, then on for a late client
         Rpcs.SpawnBuilding("Allies Barracks", hwid, new Vector3(30, 0, 0), Quaternion.identity, 90, false);
-        Building barracks = Last().GetComponent<Building>();
+        Building barracks = Play.Last().GetComponent<Building>();
         Play.Run("wait 2");
         Assert.Equal((90f, hwid), (barracks.health.Value, barracks.assignedHwid.Value.ToString()));
         Assert.False(barracks.GetComponent<PlacementCheck>());
@@ -127,8 +114,8 @@ public class HudTests
 
         // A build-up on a tree crushes it, then becomes its building
         GameObject tree = EngineHost.SceneObjects().First(g => g.name == "Tree" && g.transform.position == new Vector3(0, 0, 22));
-        Assert.Contains("sound: Tree Crush", Out(() => Rpcs.SpawnOther("Allies Construction Yard Build", hwid, new Vector3(0, 0, 22), Quaternion.identity, Color.green, false, 70)));
-        OtherBuilding other = Last().GetComponent<OtherBuilding>();
+        Assert.Contains("sound: Tree Crush", Play.Output(() => Rpcs.SpawnOther("Allies Construction Yard Build", hwid, new Vector3(0, 0, 22), Quaternion.identity, Color.green, false, 70)));
+        OtherBuilding other = Play.Last().GetComponent<OtherBuilding>();
         Assert.Equal(new Vector3(0, 0, 22), other.transform.position);
         Assert.Equal(Color.green, Mat(other.gameObject, "Allies Construction Yard (Instance)").GetColor("_Color"));
         Assert.Equal(Color.green, other.miniMapObject.GetComponent<MeshRenderer>().material.GetColor("_BaseColor"));
@@ -138,14 +125,14 @@ public class HudTests
         Play.Run("wait 62");
         Assert.False(other);
         Assert.False(tree.GetComponent<NavMeshObstacle>());
-        Building yard = Last().GetComponent<AlliesConstructionYard>();
+        Building yard = Play.Last().GetComponent<AlliesConstructionYard>();
         Assert.Equal((new Vector3(0, 0, 22), 70f, hwid), (yard.transform.position, yard.health.Value, yard.assignedHwid.Value.ToString()));
         Play.Run("wait 240");
         Assert.False(tree);
 
         Rpcs.SpawnEffect("Blood Effect", new Vector3(1, 0, 1), Quaternion.identity);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Blood Effect(Clone)" && p.transform.position == new Vector3(1, 0, 1));
-        Assert.Equal("sound: Tree Crush", Out(() => Rpcs.SpawnSound("Tree Crush", Vector3.zero, Quaternion.identity)).Trim());
+        Assert.Equal("sound: Tree Crush", Play.Output(() => Rpcs.SpawnSound("Tree Crush", Vector3.zero, Quaternion.identity)).Trim());
 
         Rpcs.DespawnObject(enemy.NetworkObjectId);
         Assert.DoesNotContain(enemy.NetworkObject, NetworkManager.Singleton.SpawnManager.SpawnedObjects.Values);

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Unity.Netcode;
 
 // Drives the example's scene as a player would.
 public static class Play
@@ -12,14 +14,20 @@ public static class Play
     }
 
     // Runs the commands, one a line, and returns what they printed.
-    public static string Run(string commands)
+    public static string Run(string commands) => Output(() =>
+    {
+        foreach (string line in commands.Split('\n')) Commands.Run(line);
+    });
+
+    // What a call prints.
+    public static string Output(Action call)
     {
         TextWriter console = Console.Out;
         StringWriter output = new StringWriter();
         Console.SetOut(output);
         try
         {
-            foreach (string line in commands.Split('\n')) Commands.Run(line);
+            call();
         }
         finally
         {
@@ -27,4 +35,7 @@ public static class Play
         }
         return output.ToString();
     }
+
+    // The object spawned last.
+    public static NetworkObject Last() => NetworkManager.Singleton.SpawnManager.SpawnedObjects.Values.OrderBy(n => n.NetworkObjectId).Last();
 }

@@ -12,10 +12,9 @@ public class UnitTests
     static AlliesPeacekeeper Spawn(bool mine, float x, float z, float health = 100)
     {
         Rpcs.SpawnUnit("Allies Peacekeeper", mine ? Mine : "enemy-hwid", new Vector3(x, 0, z), Quaternion.identity, health, 0);
-        return Last().GetComponent<AlliesPeacekeeper>();
+        return Play.Last().GetComponent<AlliesPeacekeeper>();
     }
 
-    static NetworkObject Last() => NetworkManager.Singleton.SpawnManager.SpawnedObjects.Values.OrderBy(n => n.NetworkObjectId).Last();
     static string Click(Component c) => Play.Run($"mouse #{c.GetComponent<NetworkObject>().NetworkObjectId}\ndown Mouse0\nup Mouse0");
     static string Box(int x0, int y0, int x1, int y1) => Play.Run($"mouse {x0} {y0}\ndown Mouse0\nmouse {x1} {y1}\nwait 2\nup Mouse0");
     static bool Playing(Unit u, string state) => u.animator.GetCurrentAnimatorStateInfo(0).IsName(state);
@@ -46,7 +45,7 @@ public class UnitTests
         Play.Start();
         AlliesMCV mcv = Object.FindObjectOfType<AlliesMCV>();
         Rpcs.SpawnBuilding("Allies Barracks", "enemy-hwid", new Vector3(20, 0, 12), Quaternion.identity, 100, true);
-        Building barracks = Last().GetComponent<Building>();
+        Building barracks = Play.Last().GetComponent<Building>();
         Play.Run("mouse #4\nwait 1");
         Assert.True(mcv.healthUIObject.activeSelf);
         Play.Run($"mouse #{barracks.NetworkObjectId}\nwait 1");
@@ -150,7 +149,7 @@ public class UnitTests
         Play.Start();
         AlliesPeacekeeper unit = Spawn(true, 10, 5);
         Rpcs.SpawnBuilding("Allies Barracks", "enemy-hwid", new Vector3(20, 0, 12), Quaternion.identity, 12, true);
-        Building barracks = Last().GetComponent<Building>();
+        Building barracks = Play.Last().GetComponent<Building>();
         Play.Run("wait 2");
         Click(unit);
         Assert.Contains("ui: Attack Tooltip", Play.Run($"mouse #{barracks.NetworkObjectId}\nwait 2\nlook"));
