@@ -183,6 +183,13 @@ public class UnitTests
         Assert.False(shooter.healthUIObject.activeSelf);
         Play.Run("wait 600");
         Assert.True(shooter == null);
+
+        // Friendly fire at 1 m: the shot leaves above the shooter's body and hurts only the other
+        AlliesPeacekeeper close = Spawn(true, 5, -10), other = Spawn(true, 5, -9);
+        other.unitCanAttack = false;
+        Click(close);
+        Play.Run("down F2\nup F2\nwait 10");
+        Assert.Equal((100f, 45f), (close.health.Value, other.health.Value));
     }
 
     [Fact]
