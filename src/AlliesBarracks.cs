@@ -18,8 +18,7 @@ public class AlliesBarracks : Building
             producingPrefab.Value = prefabName;
             timeLeftToBuild.Value = productionQueueTime[0];
 
-            bool loop = true;
-            while (loop)
+            while (timeLeftToBuild.Value > 0)
             {
                 yield return new WaitForSeconds(0.01f);
 
@@ -27,12 +26,6 @@ public class AlliesBarracks : Building
                 if (!onHold.Value)
                 {
                     timeLeftToBuild.Value -= 0.01f;
-
-                    // Completed
-                    if (timeLeftToBuild.Value <= 0)
-                    {
-                        loop = false;
-                    }
                 }
             }
 
