@@ -20,12 +20,12 @@ public class AlliesBarracks : Building
 
             while (timeLeftToBuild.Value > 0)
             {
-                yield return new WaitForSeconds(0.01f);
+                yield return null;
 
                 // If we are on hold - don't build
                 if (!onHold.Value)
                 {
-                    timeLeftToBuild.Value -= 0.01f;
+                    timeLeftToBuild.Value -= Time.deltaTime;
                 }
             }
 

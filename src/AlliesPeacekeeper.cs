@@ -145,8 +145,9 @@ public class AlliesPeacekeeper : Unit {
     }
 
     [ServerRpc(RequireOwnership = false)]
-    void SwitchAbilityServerRpc(ulong clientid) {
+    void SwitchAbilityServerRpc(ulong clientid, ServerRpcParams serverRpcParams = default) {
         if (NetworkManager == null || !NetworkManager.IsListening) { return; }
+        if (!SentByOwner(serverRpcParams)) { return; }
 
         isAnimationFinished = false;
 
@@ -172,7 +173,7 @@ public class AlliesPeacekeeper : Unit {
 
         ClientRpcParams clientRpcParams = new ClientRpcParams {
             Send = new ClientRpcSendParams {
-                TargetClientIds = new ulong[] { clientid }
+                TargetClientIds = NetworkManager.ConnectedClientsIds
             }
         };
 

@@ -248,13 +248,13 @@ public class Building : NetworkBehaviour
         bool loop = true;
         while (loop)
         {
-            yield return new WaitForSeconds(0.01f);
+            yield return null;
 
             // If we are on hold - don't build
             if (!onHold.Value)
             {
                 // Variables
-                timeLeftToBuild.Value -= 0.01f;
+                timeLeftToBuild.Value -= Time.deltaTime;
 
                 // Completed
                 if (timeLeftToBuild.Value <= 0)
@@ -340,9 +340,9 @@ public class Building : NetworkBehaviour
             }
             else
             {
-                // Remove the prefab
-                productionQueuePrefab.Remove(queuePrefab);
-                productionQueueTime.Remove(timeToRemove);
+                // Remove the prefab and its time as one entry
+                int index = Enumerable.Range(0, productionQueuePrefab.Count).FirstOrDefault(i => productionQueuePrefab[i] == queuePrefab && productionQueueTime[i] == timeToRemove, -1);
+                if (index >= 0) { productionQueuePrefab.RemoveAt(index); productionQueueTime.RemoveAt(index); }
 
                 // Cancel current Production
                 if (productionQueuePrefab.Count <= 0)

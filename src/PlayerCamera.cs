@@ -44,9 +44,9 @@ public class PlayerCamera : NetworkBehaviour{
         int maxTime = 15;
         while (loop)
         {
-            // The host takes the instance at once. A non-local object while connected turns off
-            // its camera and listener, so only one of each is active.
-            if ((IsLocalPlayer && NetworkManager.Singleton.IsConnectedClient) || IsHost)
+            // The local player's object takes the instance, on the host too. A non-local object
+            // while connected turns off its camera and listener, so only one of each is active.
+            if (IsLocalPlayer && NetworkManager.Singleton.IsConnectedClient)
             {
                 instance = this;
                 Cursor.visible = true;

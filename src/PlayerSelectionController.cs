@@ -96,13 +96,13 @@ public class PlayerSelectionController : NetworkBehaviour{
         foreach (Unit unit in avaliableUnits)
         {
             if(!unit.unitIsDead.Value) {
-                if (UnitIsInSelectionBox(PlayerCamera.instance.playerCamera.WorldToScreenPoint(unit.transform.position), bounds) && !selectedUnits.Contains(unit))
+                if (UnitIsInSelectionBox(PlayerCamera.instance.playerCamera.WorldToScreenPoint(unit.transform.position), bounds))
                 {
                     // Shows health bars as a preview for units inside the box; the real selection
                     // happens on release.
                     if(unit.healthUIObject != null) { unit.healthUIObject.SetActive(true); }
                 }   
-                else if(selectedUnits.Contains(unit)){
+                else {
                     if(unit.healthUIObject != null) { unit.healthUIObject.SetActive(false); }
                 }
             }
@@ -133,13 +133,12 @@ public class PlayerSelectionController : NetworkBehaviour{
     public void UnitMove() {
         if (!formations.inFormationMode){
             RaycastHit hit;
+            // A click off the terrain gives no order
             if (Physics.Raycast(PlayerCamera.instance.playerCamera.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity, terrainMask))
             {
                 hitPoint = hit.point;
+                formations.MoveInFormation(hit.point, inputController.attackMove);
             }
-
-            // hit.point is used even on a miss, when the hit is default and the point is zero.
-            formations.MoveInFormation(hit.point, inputController.attackMove);
         }
         // Clears attack move after any right click, even when the move was skipped during
         // formation mode.
@@ -168,9 +167,8 @@ public class PlayerSelectionController : NetworkBehaviour{
         if (Physics.Raycast(PlayerCamera.instance.playerCamera.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity, terrainMask))
         {
             hitPoint = hit.point;
+            formations.GhostFormation(hit.point);
         }
-
-        formations.GhostFormation(hit.point);
     }
 
     public void DeselectEverything() {

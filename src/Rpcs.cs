@@ -73,7 +73,7 @@ public class Rpcs : NetworkBehaviour
             spawnUnit.miniMapObject.SetActive(true);
 
             AudioSource source = networkObject.GetComponent<AudioSource>();
-            if (source)
+            if (source && clientid == NetworkManager.LocalClientId)
             {
                 source.clip = spawnUnit.created;
                 source.Play();

@@ -75,7 +75,7 @@ public class UI_AlliesProductionTab : MonoBehaviour
             // Allies Powerplant
             if (raycastedObjects[0] == alliesPowerplantObject && enableAlliesPowerplant)
             {
-
+                if (currentTooltip != null) { currentTooltip.SetActive(false); currentTooltip = null; }
             }
             // Allies Barracks
             else if (raycastedObjects[0] == alliesBarracksObject && enableAlliesBarracks)
@@ -86,7 +86,7 @@ public class UI_AlliesProductionTab : MonoBehaviour
             // Allies Refinery
             else if (raycastedObjects[0] == alliesRefineryObject && enableAlliesRefinery)
             {
-
+                if (currentTooltip != null) { currentTooltip.SetActive(false); currentTooltip = null; }
             }
             else
             {

@@ -53,13 +53,11 @@ public class UI_CarryOverHUD : NetworkBehaviour
 
             // Ping
             float ping = Player.instance.ping;
-            // A ping above 200 and below 300 matches no branch, so it keeps the colour from the
-            // FPS check just above it.
             if (ping <= 100)
             {
                 color = "#00FF00";
             }
-            else if (ping > 100 && ping <= 200)
+            else if (ping > 100 && ping < 300)
             {
                 color = "#FFFF00";
             }
@@ -72,12 +70,11 @@ public class UI_CarryOverHUD : NetworkBehaviour
 
             // RPC Ping
             float rpcPping = Mathf.Round(Player.instance.rpcPing);
-            // As with ping, values above 200 and below 300 keep the previous colour.
             if (rpcPping <= 100)
             {
                 color = "#00FF00";
             }
-            else if (rpcPping > 100 && rpcPping <= 200)
+            else if (rpcPping > 100 && rpcPping < 300)
             {
                 color = "#FFFF00";
             }

@@ -131,6 +131,7 @@ public class Unit : NetworkBehaviour
                 UnitDeathServerRpc();
                 if (attackTick != null) StopCoroutine(attackTick);
                 if (abilityTick != null) StopCoroutine(abilityTick);
+                if (unitScanTick != null) StopCoroutine(unitScanTick);
                 agent.isStopped = true;
                 agent.enabled = false;
                 animator.Play(deathAnimation);
@@ -160,7 +161,7 @@ public class Unit : NetworkBehaviour
                         MoveUnitServerRpc(destination, false, true);
                         unitScanTick ??= StartCoroutine(ScanForUnitsToAttack());
                     }
-                    else if (agent.destination != Vector3.zero || agent.hasPath && !aMoveInProgress && !isAttacking)
+                    else if ((agent.destination != Vector3.zero || agent.hasPath) && !aMoveInProgress && !isAttacking)
                     {
                         if (distance <= 0.001f)
                         {
@@ -216,8 +217,8 @@ public class Unit : NetworkBehaviour
             {
                 if (attackTick == null && !unit.unitIsDead.Value)
                 {
-                    //If we allow friendly fire and friendlt unit is within range attack them
-                    if (allowFriendlyFire && (string)unit.assignedHwid.Value == (string)assignedHwid.Value)
+                    //If we allow friendly fire attack any unit within range
+                    if (allowFriendlyFire)
                     {
                         agent.isStopped = true;
                         attackingUnit = unit;
@@ -227,7 +228,7 @@ public class Unit : NetworkBehaviour
                         loop = false;
                         break;
                     }
-                    //Otherwise just attack the unit
+                    //Otherwise attack only enemy units
                     else if (!allowFriendlyFire && (string)unit.assignedHwid.Value != (string)assignedHwid.Value)
                     {
                         agent.isStopped = true;
@@ -343,8 +344,10 @@ public class Unit : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void MoveUnitServerRpc(Vector3 position, bool attackMove, bool stopAbility)
+    public void MoveUnitServerRpc(Vector3 position, bool attackMove, bool stopAbility, ServerRpcParams serverRpcParams = default)
     {
+        if (!SentByOwner(serverRpcParams)) return;
+
         currentAnimation = moveAnimation;
 
         destination = position; //for testing issues
@@ -372,9 +375,11 @@ public class Unit : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void AttackServerRpc(ulong networkid)
+    public void AttackServerRpc(ulong networkid, ServerRpcParams serverRpcParams = default)
     {
-        NetworkObject target = NetworkManager.Singleton.SpawnManager.SpawnedObjects[networkid];
+        if (!SentByOwner(serverRpcParams)) return;
+
+        if (!NetworkManager.Singleton.SpawnManager.SpawnedObjects.TryGetValue(networkid, out NetworkObject target)) return;
         Building building = target.GetComponent<Building>();
         Unit unit = target.GetComponent<Unit>();
 
@@ -451,14 +456,25 @@ public class Unit : NetworkBehaviour
         }
     }
 
+    //Only the unit's own player, or the server itself, may command it
+    protected bool SentByOwner(ServerRpcParams serverRpcParams)
+    {
+        ulong sender = serverRpcParams.Receive.SenderClientId;
+        if (sender == NetworkManager.ServerClientId) return true;
+        NetworkObject player = NetworkManager.SpawnManager.GetPlayerNetworkObject(sender);
+        return player != null && (string)player.GetComponent<Player>().playerHwid.Value == (string)assignedHwid.Value;
+    }
+
     public void ToggleFriendFire()
     {
         ToggleFFServerRpc();
     }
 
     [ServerRpc(RequireOwnership = false)]
-    void ToggleFFServerRpc()
+    void ToggleFFServerRpc(ServerRpcParams serverRpcParams = default)
     {
+        if (!SentByOwner(serverRpcParams)) return;
+
         if (allowFriendlyFire)
         {
             allowFriendlyFire = false;

@@ -27,6 +27,17 @@ namespace Unity.Netcode
         public ClientRpcSendParams Send;
     }
 
+    public struct ServerRpcReceiveParams
+    {
+        public ulong SenderClientId;
+    }
+
+    // A call on the host leaves these at their default: the sender is the host, client 0.
+    public struct ServerRpcParams
+    {
+        public ServerRpcReceiveParams Receive;
+    }
+
     public enum NetworkVariableReadPermission { Everyone, Owner }
     public enum NetworkVariableWritePermission { Server, Owner }
 
@@ -63,6 +74,8 @@ namespace Unity.Netcode
     {
         public readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
         internal ulong nextId = 1;
+
+        public NetworkObject GetPlayerNetworkObject(ulong clientId) => SpawnedObjects.Values.FirstOrDefault(n => n.IsPlayerObject && n.OwnerClientId == clientId);
     }
 
     public class NetworkManager : MonoBehaviour
@@ -79,6 +92,7 @@ namespace Unity.Netcode
         public bool IsClient => IsListening;
         public bool IsConnectedClient => IsListening;
         public ulong LocalClientId => 0;
+        public IReadOnlyList<ulong> ConnectedClientsIds => SpawnManager.SpawnedObjects.Values.Where(n => n.IsPlayerObject).Select(n => n.OwnerClientId).ToList();
 
         internal override void OnEnable()
         {

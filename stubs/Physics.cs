@@ -96,7 +96,7 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) => Hits(new Ray(origin, direction), maxDistance, DefaultRaycastLayers).ToArray();
 
         static IEnumerable<RaycastHit> Hits(Ray ray, float maxDistance, int layerMask) => Collider.Live(layerMask)
-            .Select(c => (c, t: c.Enter(ray))).Where(h => h.t <= maxDistance).OrderBy(h => h.t)
+            .Select(c => (c, t: c.Enter(ray))).Where(h => h.t < float.PositiveInfinity && h.t <= maxDistance).OrderBy(h => h.t)
             .Select(h => new RaycastHit { collider = h.c, distance = h.t, point = ray.GetPoint(h.t) });
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>

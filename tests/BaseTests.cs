@@ -97,7 +97,7 @@ public class BaseTests
         Assert.Contains("sound: Building", Click("Allies Barracks Timer"));
         Play.Run("wait 60");
         Assert.Equal("Allies Barracks Build", (string)yard.producingPrefab.Value);
-        Assert.InRange(timer.fillAmount, 0.9f, 0.95f);
+        Assert.InRange(timer.fillAmount, 0.85f, 0.9f);
         Assert.Contains("sound: On Hold", Click("Allies Barracks Timer", "Mouse1"));
         float left = yard.timeLeftToBuild.Value;
         Play.Run("wait 30");
@@ -110,7 +110,7 @@ public class BaseTests
         Assert.Equal(0, timer.fillAmount);
 
         // A full build: the timer flashes and the announcer says so
-        string said = Play.Run("mouse Allies Barracks Timer\ndown Mouse0\nup Mouse0\nwait 1010");
+        string said = Play.Run("mouse Allies Barracks Timer\ndown Mouse0\nup Mouse0\nwait 610");
         Assert.True(yard.isReady.Value);
         Assert.Contains("sound: Construction Complete", said);
         Assert.Equal(Pointers.timerFlash, timer.color);
@@ -146,13 +146,13 @@ public class BaseTests
         Assert.Contains("sound: Canceled", said);
         Assert.Equal(2, barracks.productionQueuePrefab.Count);
 
-        Play.Run("wait 300");
+        Play.Run("wait 200");
         Assert.Empty(Object.FindObjectsOfType<AlliesPeacekeeper>());
-        Assert.InRange(Object.FindObjectsOfType<Image>().Single(i => i.name == "Allies Peacekeeper Timer").fillAmount, 0.3f, 0.45f);
-        said = Play.Run("wait 220");
+        Assert.InRange(Object.FindObjectsOfType<Image>().Single(i => i.name == "Allies Peacekeeper Timer").fillAmount, 0.3f, 0.4f);
+        said = Play.Run("wait 110");
         Assert.Single(Object.FindObjectsOfType<AlliesPeacekeeper>());
         Assert.Contains("sound: Reporting", said);
-        Play.Run("wait 500");
+        Play.Run("wait 320");
 
         AlliesPeacekeeper[] trained = Object.FindObjectsOfType<AlliesPeacekeeper>();
         Assert.Equal(2, trained.Length);

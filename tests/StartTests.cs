@@ -22,5 +22,13 @@ public class StartTests
         Assert.Equal((string)Player.instance.playerHwid.Value, (string)mcv.assignedHwid.Value);
         Assert.Contains(mcv, PlayerSelectionController.instance.avaliableUnits);
         Assert.Equal(new Vector3(0, 0, 5), mcv.transform.position);
+
+        // A second player joins: its object on the host keeps the host's camera in place
+        PlayerCamera camera = PlayerCamera.instance;
+        NetworkObject joined = Object.Instantiate(NetworkManager.Singleton.PlayerPrefab).GetComponent<NetworkObject>();
+        joined.SpawnAsPlayerObject(1);
+        Play.Run("wait 2");
+        Assert.Same(camera, PlayerCamera.instance);
+        Assert.False(joined.GetComponentInChildren<Camera>().enabled);
     }
 }

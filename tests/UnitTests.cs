@@ -94,6 +94,10 @@ public class UnitTests
             Assert.Equal(2.5f, Vector3.Distance(u.transform.position, target), 1);
         }
         Assert.Equal(5, Vector3.Distance(a.transform.position, b.transform.position), 1);
+
+        // Panned past the ground's edge, a right click off the terrain gives no order
+        Play.Run("scroll 1000\nmouse 1919 540\ndown RightArrow\nwait 1500\nup RightArrow\ndown Mouse1\nup Mouse1\nwait 2");
+        Near(new Vector3(0, 0, 23.58f), (a.destination + b.destination) / 2);
     }
 
     [Fact]
@@ -206,6 +210,14 @@ public class UnitTests
         Assert.True(a.health.Value < 100 && b.health.Value < 100);
         Play.Run("down F2\nup F2");
         Assert.False(a.allowFriendlyFire || b.allowFriendlyFire);
+
+        // With friendly fire on, an enemy in range is fought too
+        AlliesPeacekeeper c = Spawn(true, 20, -4), enemy = Spawn(false, 24, -4);
+        enemy.unitCanAttack = false;
+        Play.Run("mouse 300 900\ndown Mouse0\nup Mouse0");
+        Click(c);
+        Play.Run("down F2\nup F2\nwait 15");
+        Assert.True(enemy.health.Value < 100);
     }
 
     [Fact]
