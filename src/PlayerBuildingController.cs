@@ -76,8 +76,8 @@ public class PlayerBuildingController : NetworkBehaviour{
                     // the facing.
                     if (!rotate)
                     {
-                        // terrainHitPoint is Vector3.zero when the cursor misses the terrain, so
-                        // the ghost jumps to the world origin then.
+                        // terrainHitPoint keeps the last terrain point when the cursor leaves it,
+                        // so the ghost stays at the edge then.
                         buildingGhost.transform.position = PlayerCamera.instance.terrainHitPoint;
                     }
 

@@ -146,11 +146,6 @@ public class PlayerCamera : NetworkBehaviour{
         {
             terrainHitPoint = hit.point;
         }
-        else
-        {
-            // A miss gives Vector3.zero, not the last hit, and callers treat that as a real point.
-            terrainHitPoint = Vector3.zero;
-        }
     }
 
     public void ToggleMouseMovement() {

@@ -125,11 +125,15 @@ public class BaseTests
         Assert.False(yard.isReady.Value);
         Assert.Equal(0, timer.fillAmount);
 
-        // A right click on a ready build cancels it (the 10 s cut short)
+        // A ready build (the 10 s cut short): panned past the ground's edge, its ghost stays where
+        // the ground last was under the cursor, and a right click on the timer cancels the build
         Click("Allies Barracks Timer");
         yard.timeLeftToBuild.Value = 0.05f;
         Play.Run("wait 10");
         Assert.True(yard.isReady.Value);
+        Click("Allies Barracks Timer");
+        Play.Run("mouse 1919 540\ndown RightArrow\nwait 1500\nup RightArrow");
+        Assert.InRange(PlayerBuildingController.instance.buildingGhost.transform.position.x, 900, 1000);
         Assert.Contains("sound: Canceled", Click("Allies Barracks Timer", "Mouse1"));
         Assert.False(yard.isReady.Value);
         Assert.Equal(0, timer.fillAmount);
