@@ -69,21 +69,21 @@ public class UI_CarryOverHUD : NetworkBehaviour
             pingT.text = string.Format("Ping: <color={0}>{1}</color>ms", color, ping);
 
             // RPC Ping
-            float rpcPping = Mathf.Round(Player.instance.rpcPing);
-            if (rpcPping <= 100)
+            float rpcPing = Mathf.Round(Player.instance.rpcPing);
+            if (rpcPing <= 100)
             {
                 color = "#00FF00";
             }
-            else if (rpcPping > 100 && rpcPping < 300)
+            else if (rpcPing > 100 && rpcPing < 300)
             {
                 color = "#FFFF00";
             }
-            else if (rpcPping >= 300)
+            else if (rpcPing >= 300)
             {
                 color = "#FF0000";
             }
 
-            rpcPingT.text = string.Format("RPC Ping: <color={0}>{1}</color>ms", color, rpcPping);
+            rpcPingT.text = string.Format("RPC Ping: <color={0}>{1}</color>ms", color, rpcPing);
         }
 
         // Server Stuff

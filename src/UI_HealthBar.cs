@@ -38,11 +38,11 @@ public class UI_HealthBar : MonoBehaviour
     private Color GetColor()
     {
         // The first range containing the value wins, so overlapping ranges depend on their order.
-        foreach (var colorRanges in colorRanges)
+        foreach (var colorRange in colorRanges)
         {
-            if (value >= colorRanges.min && value <= colorRanges.max)
+            if (value >= colorRange.min && value <= colorRange.max)
             {
-                return colorRanges.color;
+                return colorRange.color;
             }
         }
 
