@@ -64,7 +64,6 @@ public class PlayerCamera : NetworkBehaviour{
                 }
                 loop = false;
             }
-            // Every branch above ends the loop, so this coroutine runs only one pass.
             yield return new WaitForSeconds(0.1f);
             current += 0.1f;
             if(current >= maxTime) { loop = false; }
@@ -96,8 +95,7 @@ public class PlayerCamera : NetworkBehaviour{
                     pos.x += panSpeed * Time.deltaTime;
                 }
 
-                // Keeps x within ±panLimit.x and z within ±panLimit.y. With the default 9999 this
-                // has little effect.
+                // Keeps x within ±panLimit.x and z within ±panLimit.y.
                 pos.x = Mathf.Clamp(pos.x, -panLimit.x, panLimit.x);
                 pos.z = Mathf.Clamp(pos.z, -panLimit.y, panLimit.y);
 
@@ -106,10 +104,6 @@ public class PlayerCamera : NetworkBehaviour{
         }
     }
 
-    /// <summary>
-    /// Only the sign of each component counts, so speed is always panSpeed whatever the vector's
-    /// length.
-    /// </summary>
     public void MoveCamera(Vector2 moveVector, float deltaTime) {
         Vector3 pos = transform.position;
         if(moveVector.y > 0) {
@@ -130,8 +124,7 @@ public class PlayerCamera : NetworkBehaviour{
     }
 
     /// <summary>
-    /// Scrolling up raises the camera; height stays between cameraHeightMin and cameraHeightMax, 20
-    /// to 100 by default.
+    /// Scrolling up raises the camera; height stays between cameraHeightMin and cameraHeightMax.
     /// </summary>
     public void CameraHeight(float scrollWheel, float deltaTime) {
         Vector3 pos = transform.position;

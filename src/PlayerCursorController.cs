@@ -2,9 +2,6 @@ using UnityEngine;
 
 using Unity.Netcode;
 
-/// <summary>
-/// basePointer is serialized but not read in this class.
-/// </summary>
 public class PlayerCursorController : NetworkBehaviour {
     [Header("Single Cursors")]
     [SerializeField]

@@ -85,8 +85,7 @@ public class PlayerSelectionController : NetworkBehaviour{
             resetSelection = false;
         } 
 
-        // Width and height may be negative. The center is the midpoint and the size is absolute,
-        // e.g. start (100,100) to (40,160) gives center (70,130) and size (60,60).
+        // Width and height may be negative. The center is the midpoint and the size is absolute.
         width = Input.mousePosition.x - mouseStartPosition.x;
         height = Input.mousePosition.y - mouseStartPosition.y;
         selectionBox.anchoredPosition = mouseStartPosition + new Vector2(width / 2, height / 2);
@@ -140,8 +139,6 @@ public class PlayerSelectionController : NetworkBehaviour{
                 formations.MoveInFormation(hit.point, inputController.attackMove);
             }
         }
-        // Clears attack move after any right click, even when the move was skipped during
-        // formation mode.
         inputController.attackMove = false;
     }
 
@@ -208,7 +205,6 @@ public class PlayerSelectionController : NetworkBehaviour{
 
     bool UnitIsInSelectionBox(Vector2 position, Bounds bounds)
     {
-        // Strict comparisons, so a unit exactly on the box edge is not selected.
         return position.x > bounds.min.x && position.x < bounds.max.x && position.y > bounds.min.y && position.y < bounds.max.y;
     }
 }

@@ -48,7 +48,7 @@ public class PlayerSoundController : NetworkBehaviour{
     }
 
     /// <summary>
-    /// Index 0 to 4 picks the clip; any other index replays the last clip set.
+    /// Index 0 to 4 picks the clip.
     /// </summary>
     public void PlaySound(int index, bool bypassCooldown){
         switch(index){
@@ -68,15 +68,11 @@ public class PlayerSoundController : NetworkBehaviour{
                 source.clip = alliesTraining;
                 break;
         }
-        // Bypassing plays the sound anyway but still starts the cooldown if none is running, so
-        // the next normal sound inside one second is skipped.
         if(canPlaySound || bypassCooldown){ source.Play(); }
         if(cooldownTick == null){ cooldownTick = StartCoroutine(CoolDown()); }
     }
 
     IEnumerator CoolDown(){
-        // A sound blocked during the cooldown does not lengthen it; the window is always
-        // coolDownTime, one second, from its start.
         canPlaySound = false;
         yield return new WaitForSeconds(coolDownTime);
         canPlaySound = true;

@@ -44,8 +44,6 @@ public class UI_AlliesProductionTab : MonoBehaviour
 
     private void Start()
     {
-        // Enabled and disabled entries differ only by tint here; the same flags also gate the
-        // tooltips in Update.
         if (enableAlliesPowerplant) { alliesPowerplantImage.color = Pointers.enabledUIColor; }
         else { alliesPowerplantImage.color = Pointers.disabledUIColor; }
 
@@ -61,15 +59,11 @@ public class UI_AlliesProductionTab : MonoBehaviour
         // Update the timer's progress from the remaining build time
         if (building != null && currentTimer != null && building.isReady.Value == false)
         {
-            // The timer fills from the remaining time, so it shrinks from 1 towards 0 as the build
-            // runs; with buildTime 10 and 4 seconds left the fill is 0.4.
             currentTimer.fillAmount = building.timeLeftToBuild.Value / buildTime;
         }
 
         // Tooltip
         List<GameObject> raycastedObjects = Utilities.RaycastMouse();
-        // Only the topmost hit is checked, and nothing changes when the cursor hits nothing, so an
-        // open tooltip stays up until the cursor lands on some other object.
         if (raycastedObjects.Count > 0)
         {
             // Allies Powerplant
@@ -126,8 +120,7 @@ public class UI_AlliesProductionTab : MonoBehaviour
     }
 
     /// <summary>
-    /// state 0 is the left button and 1 the right; every branch reads raycastedObjects[0], so a hit
-    /// is assumed whenever this is called.
+    /// state 0 is the left button and 1 the right.
     /// </summary>
     public void MouseClick(int state)
     {
@@ -238,10 +231,6 @@ public class UI_AlliesProductionTab : MonoBehaviour
         PlayerSoundController.instance.PlaySound(1, true);
     }
 
-    /// <summary>
-    /// Loops until stopped with StopCoroutine; each cycle lasts 2 seconds, 1 in the flash colour
-    /// and 1 in the normal colour.
-    /// </summary>
     IEnumerator FlashPanel()
     {
         while (true)

@@ -35,7 +35,6 @@ public class UI_CarryOverHUD : NetworkBehaviour
         {
             // FPS
             float fps = Player.instance.fps;
-            // Client FPS counts as green from 60, while server FPS below counts as green from 55.
             if (fps <= 30)
             {
                 color = "#FF0000";
@@ -103,7 +102,6 @@ public class UI_CarryOverHUD : NetworkBehaviour
                 color = "#00FF00";
             }
 
-            // The "/60" in the text shows the server rate against 60.
             serverFPST.text = string.Format("Server FPS: <color={0}>{1}</color>/60", color, serverFps);
         }
         else

@@ -21,10 +21,8 @@ public class UI_HealthBar : MonoBehaviour
         // Find value based on unit or building
         if (unit)
         {
-            // Health is taken as out of 100, so 75 health gives a fill of 0.75.
             value = (unit.health.Value / 100f);
         }
-        // When both are set, the building's health wins because it is read last.
         if (building)
         {
             value = (building.health.Value / 100f);
@@ -37,7 +35,6 @@ public class UI_HealthBar : MonoBehaviour
 
     private Color GetColor()
     {
-        // The first range containing the value wins, so overlapping ranges depend on their order.
         foreach (var colorRange in colorRanges)
         {
             if (value >= colorRange.min && value <= colorRange.max)
@@ -46,7 +43,6 @@ public class UI_HealthBar : MonoBehaviour
             }
         }
 
-        // White is used when no range contains the value.
         return Color.white;
     }
 }

@@ -52,9 +52,6 @@ public class UI_ProductionTab : NetworkBehaviour
         alliesInfantryTab.InitUI(building);
     }
 
-    /// <summary>
-    /// Only index 0, Allies production, is handled; other indexes are ignored.
-    /// </summary>
     public void BuildingPlaced(int index)
     {
         // Allies Production
@@ -78,8 +75,6 @@ public class UI_ProductionTab : NetworkBehaviour
         // Allies Production
         if (alliesProduction.activeSelf)
         {
-            // Only the first open tab gets the click; if both were active, the infantry tab would
-            // never receive it.
             alliesProductionTab.MouseClick(state);
         }
         else if (alliesInfantry.activeSelf)
